@@ -84,20 +84,15 @@ namespace DG.Tweening
         }
     }
 
-    public class Tweener : Tween
-    {
-        internal Tweener(float duration, Func<Action<float>> begin) : base(duration, begin) { }
-    }
-
     public static class ShortcutExtensions
     {
-        public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
+        public static Tween DOFade(this Graphic target, float endValue, float duration) =>
             Lerp(duration, () => target.alpha, value => target.alpha = value, endValue);
 
-        public static Tweener DOFillAmount(this Image target, float endValue, float duration) =>
+        public static Tween DOFillAmount(this Image target, float endValue, float duration) =>
             Lerp(duration, () => target.fillAmount, value => target.fillAmount = value, endValue);
 
-        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) =>
+        public static Tween DOLocalMove(this Transform target, Vector3 endValue, float duration) =>
             new(duration, () =>
             {
                 var from = target.localPosition;
@@ -105,10 +100,10 @@ namespace DG.Tweening
             });
 
         // Types the string out, one character after another.
-        public static Tweener DOText(this TextMeshProUGUI target, string endValue, float duration) =>
+        public static Tween DOText(this TextMeshProUGUI target, string endValue, float duration) =>
             new(duration, () => progress => target.text = endValue.Substring(0, (int)Math.Round(endValue.Length * progress)));
 
-        static Tweener Lerp(float duration, Func<float> get, Action<float> set, float endValue) =>
+        static Tween Lerp(float duration, Func<float> get, Action<float> set, float endValue) =>
             new(duration, () =>
             {
                 var from = get();

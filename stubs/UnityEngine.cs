@@ -30,8 +30,6 @@ namespace UnityEngine
             Engine.Wake();
             return (T)copies[original];
         }
-
-        public override string ToString() => name;
     }
 
     public class GameObject : Object
