@@ -25,7 +25,7 @@ namespace UnityEngine
         public static IEnumerable<GameObject> Objects => roots.SelectMany(root => root.transform.Walk()).Select(t => t.gameObject).ToList();
 
         // Whether anything but an endless loop is still to run.
-        public static bool Busy => !posted.IsEmpty || tweens.Any(tween => tween.loops >= 0) || Scripts().Any(s => s.awoken && !s.started && s.gameObject.activeInHierarchy);
+        public static bool Busy => !posted.IsEmpty || tweens.Any(tween => tween.loops >= 0) || Unstarted().Any();
 
         // Loads a scene of these root objects; a prefab, kept out of it, never runs.
         public static void Load(params GameObject[] sceneRoots)
@@ -47,7 +47,7 @@ namespace UnityEngine
         public static void Step(float seconds) => Run(() =>
         {
             Wake();
-            foreach (var script in Scripts().Where(s => s.awoken && !s.started && s.gameObject.activeInHierarchy).ToList())
+            foreach (var script in Unstarted().ToList())
             {
                 script.started = true;
                 Guard(() => script.Call("Start"));
@@ -98,6 +98,9 @@ namespace UnityEngine
         }
 
         static IEnumerable<MonoBehaviour> Scripts() => Objects.SelectMany(o => o.components.OfType<MonoBehaviour>());
+
+        // Awake and active, and Start still to run.
+        static IEnumerable<MonoBehaviour> Unstarted() => Scripts().Where(s => s.awoken && !s.started && s.gameObject.activeInHierarchy);
 
         sealed class MainThread : SynchronizationContext
         {

@@ -34,12 +34,12 @@ public class JobTests : SceneTest
         SaveManager.Instance.CurrentReachedStoryID = 5;
         SaveManager.Instance.VolumeBGM = 1;
         Press("_newGameButton");
-        Frames(0.05f);
+        Do("wait 0.05");
         var titleSE = Get<AudioSource>("_audioSourceSE");
         Assert.True(titleSE.isPlaying);
         Assert.Equal("_seClipGameStart", titleSE.clip.name);
         Assert.True(Get<Image>("_switchImageHighlight").alpha > 0);
-        Frames(1.5f);
+        Do("wait 1.5");
         Assert.InRange(Get<Image>("_switchImage").alpha, 0.1f, 0.9f);
         Scene.Settle();
         Assert.Null(Scene.Find("_titleCanvas"));
@@ -55,7 +55,7 @@ public class JobTests : SceneTest
         const string line = "放課後の教室には、もう誰もいなかった。";
         Do("click _newGameButton");
         Press("_chapterButton");
-        Frames(0.25f);
+        Do("wait 0.25");
         Assert.InRange(Text("_text").Length, 1, line.Length - 1);
         Assert.StartsWith(Text("_text"), line);
         Assert.Null(Scene.Find("_pageBreakImage"));

@@ -67,12 +67,6 @@ public abstract class SceneTest : IDisposable
     // A click without running the frames after it.
     protected void Press(string name) => Engine.Run(() => Assert.True(Get<Button>(name).Click()));
 
-    protected static void Frames(float seconds)
-    {
-        for (var t = 0f; t < seconds; t += 1 / 60f)
-            Engine.Step(1 / 60f);
-    }
-
     // The component of the Nth active object of that name; null when there is none.
     protected T Get<T>(string name, int n = 1) => Scene.Find(name, n) is { } found ? found.GetComponent<T>() : default;
 
