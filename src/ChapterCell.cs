@@ -51,7 +51,7 @@ public class ChapterCell : MonoBehaviour
 
             // 位置の変更
             Transform rt = _thumbnailImage.transform;
-            var zVal = rt.position.z;
+            var zVal = rt.localPosition.z;
             rt.localPosition = new Vector3(story.PositionX, story.PositionY, zVal);
 
             // スケールの変更

@@ -64,6 +64,7 @@ public class MainCanvas : MonoBehaviour
 
     private float _volumeScaleFactorBGM = 0.3f;
     private float _volumeScaleFactorSE = 0.5f;
+    private Vector3 _effectBasePosition;
 
     private void Awake()
     {
@@ -72,6 +73,7 @@ public class MainCanvas : MonoBehaviour
         _pageBreakImage.transform.DOLocalMove(_pageBreakImage.transform.localPosition + new Vector3(0, -5, 0), 0.5f)
             .SetEase(Ease.Linear)
             .SetLoops(-1, LoopType.Yoyo);
+        _effectBasePosition = _effectObject.transform.localPosition;
     }
 
     public void AudioInit()
@@ -478,12 +480,12 @@ public class MainCanvas : MonoBehaviour
                 {
                     _eventImage.sprite = handle.Result;
                     _eventImage.SetNativeSize();
-                    // X and Z come from the character image's world position, while Y comes from
-                    // the record, and all three are applied as a local position.
+                    // X and Z come from the character image's local position, while Y comes from
+                    // the record.
                     _eventImage.transform.localPosition = new Vector3(
-                        _characterImage.transform.position.x,
+                        _characterImage.transform.localPosition.x,
                         _storiesEnumerator.Current.PositionY,
-                        _characterImage.transform.position.z
+                        _characterImage.transform.localPosition.z
                     );
                     _eventImage.transform.localScale = new Vector3(
                         _storiesEnumerator.Current.Scale,
@@ -531,9 +533,9 @@ public class MainCanvas : MonoBehaviour
                 _audioSourceEffect.Play();
                 _effectObject.SetActive(true);
                
-                // The offset is added to the current position and never undone here, so each
-                // Effect record raises the object another 50 units.
-                _effectObject.transform.DOLocalMove(_effectObject.transform.localPosition + new Vector3(0, 50, 0), 0.5f).SetEase(Ease.OutBounce);
+                // Each Effect record raises the object 50 units from where it rests.
+                _effectObject.transform.localPosition = _effectBasePosition;
+                _effectObject.transform.DOLocalMove(_effectBasePosition + new Vector3(0, 50, 0), 0.5f).SetEase(Ease.OutBounce);
         }
         else if (_storiesEnumerator.Current.CommandType == StoriesData.CommandType.RMEffect)
         {
@@ -579,7 +581,7 @@ public class MainCanvas : MonoBehaviour
                 _bgImage.transform.localPosition = new Vector3(
                     _storiesEnumerator.Current.PositionX,
                     _storiesEnumerator.Current.PositionY,
-                    _bgImage.transform.position.z
+                    _bgImage.transform.localPosition.z
                 );
                 _bgImage.transform.localScale = new Vector3(
                     _storiesEnumerator.Current.Scale,
@@ -599,7 +601,7 @@ public class MainCanvas : MonoBehaviour
                 _characterImage.transform.localPosition = new Vector3(
                     _storiesEnumerator.Current.PositionX,
                     _storiesEnumerator.Current.PositionY,
-                    _characterImage.transform.position.z
+                    _characterImage.transform.localPosition.z
                 );
                 _characterImage.transform.localScale = new Vector3(
                     _storiesEnumerator.Current.Scale,
@@ -620,7 +622,7 @@ public class MainCanvas : MonoBehaviour
                 _eventImage.transform.localPosition = new Vector3(
                     _storiesEnumerator.Current.PositionX,
                     _storiesEnumerator.Current.PositionY,
-                    _eventImage.transform.position.z
+                    _eventImage.transform.localPosition.z
                 );
                 _eventImage.transform.localScale = new Vector3(
                     _storiesEnumerator.Current.Scale,

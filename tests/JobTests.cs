@@ -140,6 +140,7 @@ public class JobTests : SceneTest
         Assert.Equal("_effectSprite3", Get<Image>("_effectImage").sprite.name);
         Next();
         Assert.Equal("_effectSprite2", Get<Image>("_effectImage").sprite.name);
+        Assert.Equal(new Vector3(0, 50, 0), Get<Transform>("_effectObject").localPosition);
         Next();
         Assert.Null(Scene.Find("_effectObject"));
     }

@@ -57,11 +57,15 @@ public abstract class SceneTest : IDisposable
             Do("click _button");
     }
 
-    // Loads the chapter from the title, with every chapter unlocked, and dismisses its card.
+    // Loads the chapter from the title, with every chapter unlocked, and dismisses its card. The main
+    // canvas is moved off the world's origin, as a camera's canvas sits, so that a world position
+    // written as a local one shows.
     protected void StartAt(int chapter)
     {
         Restart(AllUnlocked);
-        Do("click _loadGameButton", $"click Chapter(Clone) {chapter}", "click _chapterButton");
+        Do("click _loadGameButton", $"click Chapter(Clone) {chapter}");
+        Get<Transform>("_mainCanvas").localPosition = new Vector3(960, 540, 100);
+        Do("click _chapterButton");
     }
 
     // A click without running the frames after it.
