@@ -314,7 +314,7 @@ public class MainCanvas : MonoBehaviour
             Debug.Log("All chapter operations finished!");
 
             // Audio操作の完了を待つ
-            await AudioHandleAudioOperationAsync();
+            await HandleAudioOperationAsync();
             Debug.Log("All audio operations finished!");
 
             // 画面切替操作の完了を待つ
@@ -322,7 +322,7 @@ public class MainCanvas : MonoBehaviour
             Debug.Log("All effect operations finished!");
 
             // BG操作の完了を待つ
-            await StoryHandleBGOperationAsync();
+            await HandleBGOperationAsync();
             Debug.Log("All image operations finished!");
 
 
@@ -395,7 +395,7 @@ public class MainCanvas : MonoBehaviour
     /// Only one audio command runs per record. A reference with an empty GUID is skipped, so the
     /// previous clip keeps playing. Loaded clips are never released in the code shown here.
     /// </summary>
-    private async Task AudioHandleAudioOperationAsync()
+    private async Task HandleAudioOperationAsync()
     {
         if (_storiesEnumerator.Current.AudioCommandType == StoriesData.AudioCommandType.PlayBgm)
         {
@@ -566,7 +566,7 @@ public class MainCanvas : MonoBehaviour
                         });
     }
 
-    private async Task StoryHandleBGOperationAsync()
+    private async Task HandleBGOperationAsync()
     {
         if (_storiesEnumerator.Current.CommandType == StoriesData.CommandType.BG)
         {
