@@ -393,7 +393,7 @@ public class MainCanvas : MonoBehaviour
 
     /// <summary>
     /// Only one audio command runs per record. A reference with an empty GUID is skipped, so the
-    /// previous clip keeps playing. Loaded clips are never released in the code shown here.
+    /// previous clip keeps playing. Loaded clips are never released.
     /// </summary>
     private async Task HandleAudioOperationAsync()
     {

@@ -5,9 +5,6 @@ using UnityEngine;
 /// </summary>
 public class SaveManager
 {
-    /// <summary>
-    /// Seven slots: chapter N is stored at index N-1, so valid chapters are 1 to 7.
-    /// </summary>
     private const string GameDataKey = "GameData"; // PlayerPrefsのキー
     private const string FirstRunKey = "FirstRun"; // 初期化フラグ
 
@@ -20,6 +17,9 @@ public class SaveManager
         public int CurrentReachedStoryID = 0;
         public float VolumeBGM = 0.5f;
         public float VolumeSE = 0.5f;
+        /// <summary>
+        /// Seven slots: chapter N is stored at index N-1, so valid chapters are 1 to 7.
+        /// </summary>
         public bool[] ChapterReachedStatus = new bool[7];
     }
     #region public Method

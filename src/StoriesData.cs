@@ -25,12 +25,12 @@ public class StoriesData : ScriptableObject
     }
 
     // ゲームコマンドを表現
+    /// <summary>
+    /// Command strings match by member name, so renaming a member breaks matching data rows;
+    /// reordering does not.
+    /// </summary>
     public enum CommandType
     {
-        /// <summary>
-        /// Command strings match by member name, so renaming a member breaks matching data rows;
-        /// reordering does not.
-        /// </summary>
         None,
         BG,             // 背景画像
         Character,      // キャラクター画像
